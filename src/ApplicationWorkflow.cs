@@ -78,6 +78,10 @@ namespace SourceBuilderTool {
                 if (applicationSettings.ApplyPathInternalVisible) {
                     ApplyPatch();
                 }
+                // Written before the build, because in command-prompt mode FinalizingApplication
+                // ends the process.
+                if (applicationSettings.BuildMSBuildProjectFile)
+                    MSBuildProjGenerator.ProcessProjects(LoadedProjects);
 
                 if (applicationSettings.BuildProjects) {
                     #region dx_2016_1_update
@@ -119,8 +123,6 @@ namespace SourceBuilderTool {
                     FinalizingApplication(null);
                 }
             }
-            if (applicationSettings.BuildMSBuildProjectFile)
-                MSBuildProjGenerator.ProcessProjects(LoadedProjects);
         }
         /// <summary>
         /// Generates strong key name file if it does not exist, updates AssmeblyVersionCustom.cs files to be signed

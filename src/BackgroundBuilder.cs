@@ -1,14 +1,16 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.Threading;
+using System.Windows.Forms;
 using SourceBuilderTool.BaseClasses;
 
 
 namespace SourceBuilderTool
 {
     /// <summary>
-    /// Runs project builds on a fixed pool of BackgroundWorkers. Scheduling is driven from
-    /// RunWorkerCompleted.
+    /// Runs project builds on a pool of WorkerProcessCount BackgroundWorkers. Scheduling is driven
+    /// from RunWorkerCompleted.
     /// </summary>
     class BackgroundBuilder
     {
@@ -33,7 +35,13 @@ namespace SourceBuilderTool
 
             FindAJobForFreeWorkers();
 
+            // Nothing else keeps the process alive in command-prompt mode. FinalizingApplication
+            // ends it once the last worker completes.
             if (ApplicationSettings.Instance.CommandPromptMode) {
+                while (true) {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
             }
         }
 
@@ -106,8 +114,8 @@ namespace SourceBuilderTool
         void InitializeProjectBackgroundWorker()
         {
             workers = new List<ProjectBackgroundWorker>();
-            // Up to four projects build in parallel.
-            for (int i = 0; i < 4; i++)
+            // Up to WorkerProcessCount projects build in parallel.
+            for (int i = 0; i < ApplicationSettings.Instance.WorkerProcessCount; i++)
             {
                 ProjectBackgroundWorker worker = new ProjectBackgroundWorker();
                 worker.WorkerReportsProgress = true;

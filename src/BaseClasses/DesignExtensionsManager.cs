@@ -17,7 +17,7 @@ namespace SourceBuilderTool.BaseClasses {
             } else {
                 string installCommandText = @"{0} /u /LogToConsole=false ""{1}""";
                 var command = string.Format(installCommandText, installUtilFile, designExtensionDllPath);
-                CommandPromptOperationHelper.ExecuteCommand(@"", @"");
+                CommandPromptOperationHelper.ExecuteCommand(command, rootFolder);
             }
         }
 
@@ -35,7 +35,7 @@ namespace SourceBuilderTool.BaseClasses {
                 if (File.Exists(vsixInstallerPath)) {
                     string commandString = string.Format(
                         "{0} /uninstall:DevExpress.ExpressApp.Design.DynamicPackage.{1} /q", vsixInstallerPath, dxversion);
-                    CommandPromptOperationHelper.ExecuteCommand(commandString, rootFolder);
+                    resultLog = CommandPromptOperationHelper.ExecuteCommand(commandString, rootFolder);
                 }
 
 

@@ -1,0 +1,5 @@
+namespace DevExpress.Utils.Design {
+    public static class DesignInfo {
+        public const string Category = "DevExpress";
+    }
+}

@@ -1,0 +1,110 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using SourceBuilderTool.BaseClasses;
+using Xunit;
+
+namespace SourceBuilderTool.Tests {
+    /// <summary>
+    /// The jobs of a build, each run through the program's own code on a scratch copy of the
+    /// stand-in suite.
+    /// </summary>
+    [Collection("Program")]
+    public class JobTests {
+        readonly Dxperience suite = Host.NewSuite();
+
+        string SourceFile(string path) {
+            return File.ReadAllText(Path.Combine(suite.RootFolder, "Sources", path));
+        }
+
+        [Fact]
+        public void AMissingKeyIsMadeBySnAndAnExistingOneReused() {
+            Assert.True(ApplicationWorkflow.Instance.PreparePublicKey());
+            string key = ApplicationSettings.Instance.KeyTokenPath, output;
+            Assert.True(File.Exists(key));
+            string sn = SystemSettings.Instance.BuildSettings.SNPath;
+            Assert.Equal(0, ProjectsBuilder.RunTool(sn, string.Format("-p \"{0}\" \"{0}.pub\"", key), out output));
+            Assert.Equal(0, ProjectsBuilder.RunTool(sn, string.Format("-tp \"{0}.pub\"", key), out output));
+            Assert.Contains(ApplicationSettings.Instance.PublicKeyToken, Regex.Replace(output, @"\s", ""));
+            Assert.Contains("Public Key Token: " + ApplicationSettings.Instance.PublicKeyName, output);
+
+            string token = ApplicationSettings.Instance.PublicKeyName;
+            ApplicationSettings.Instance.KeyTokenPath = null;
+            Assert.True(ApplicationWorkflow.Instance.PreparePublicKey());
+            Assert.Equal(key, ApplicationSettings.Instance.KeyTokenPath);
+            Assert.Equal(token, ApplicationSettings.Instance.PublicKeyName);
+        }
+
+        [Fact]
+        public void TheSourcesArePatchedToTheNewKeyWithPdbOnlyDebugInfo() {
+            ApplicationWorkflow.Instance.PreparePublicKey();
+            var settings = ApplicationSettings.Instance;
+            settings.CommandPromptMode = false;
+            settings.BuildProjects = settings.RegisterToolbox = settings.BuildMSBuildProjectFile = false;
+            settings.ApplyPathInternalVisible = ApplicationWorkflow.Instance.IsBuildPossible = true;
+            ApplicationWorkflow.Instance.StartBuildingProcess();
+
+            string version = SourceFile("DevExpress.Data/AssemblyVersion.cs"), info = SourceFile("DevExpress.Data/Properties/AssemblyInfo.cs");
+            Assert.Contains("\"" + settings.PublicKeyName + "\"", version);
+            Assert.DoesNotContain(DevExpressKeysStrings.PublicKeyTokenName, version);
+            Assert.Contains("PublicKey=" + settings.PublicKeyToken + "\"", info);
+            Assert.Contains("<DebugType>pdbonly</DebugType>", SourceFile("DevExpress.Utils/DevExpress.Utils.csproj"));
+        }
+
+        [Fact]
+        public void ClearingTheGacRemovesTheVersionsAssembliesButTheExcludedOnes() {
+            string windows = Host.NewFolder(), gac = Path.Combine(windows, "assembly", "GAC_MSIL"), gac4 = Path.Combine(windows, "Microsoft.NET", "assembly", "GAC_MSIL");
+            foreach (string folder in new[] { Path.Combine(gac, "DevExpress.Data.v21.2", "21.2.0.0__1"), Path.Combine(gac, "DevExpress.EasyTest.v21.2"), Path.Combine(gac, "DevExpress.Data.v20.1"), Path.Combine(gac4, "DevExpress.Utils.v21.2") })
+                Directory.CreateDirectory(folder);
+            string windowsFolder = SystemSettings.Instance.WinDir;
+            SystemSettings.Instance.WinDir = windows;
+            try {
+                ApplicationWorkflow.Instance.ClearGac();
+            }
+            finally {
+                SystemSettings.Instance.WinDir = windowsFolder;
+            }
+            Assert.Equal(new[] { "DevExpress.Data.v20.1", "DevExpress.EasyTest.v21.2" }, Directory.GetDirectories(gac).Select(Path.GetFileName).OrderBy(x => x));
+            Assert.Empty(Directory.GetDirectories(gac4));
+        }
+
+        [Fact]
+        public void ProjectsAreLoadedFilteredRepointedAndSorted() {
+            ApplicationWorkflow.Instance.LoadAllProjects();
+            var projects = ApplicationWorkflow.Instance.LoadedProjects;
+            var names = projects.Select(x => x.AssemblyName).ToList();
+            Assert.Equal(3, names.Count);
+            Assert.DoesNotContain("DevExpress.Web.DemoData.v21.2", names);
+            Assert.True(names.IndexOf("DevExpress.Utils.v21.2") < names.IndexOf("DevExpress.Data.v21.2"));
+            Assert.Equal("DevExpress.Data.v21.2", projects.Single(x => x.AssemblyName == "DevExpress.Utils.v21.2").DXProjectReferences.Single().AssemblyName);
+            Assert.Contains("<HintPath>../../dlls/Microsoft.VisualStudio.Shell.Design.dll</HintPath>", SourceFile("DevExpress.Utils.Design/DevExpress.Utils.Design.csproj"));
+        }
+
+        [Fact]
+        public void IgnoredProjectsAreNotLoaded() {
+            ApplicationSettings.Instance.BuildIgnoreProjects.Add("Design");
+            try {
+                ApplicationWorkflow.Instance.LoadAllProjects();
+            }
+            finally {
+                ApplicationSettings.Instance.BuildIgnoreProjects.Clear();
+            }
+            Assert.DoesNotContain(ApplicationWorkflow.Instance.LoadedProjects, x => x.AssemblyName.Contains("Design"));
+            Assert.Equal(2, ApplicationWorkflow.Instance.LoadedProjects.Count);
+        }
+
+        [Fact]
+        public void ACommandPromptBuildBuildsAndRegistersEveryProjectOneWorkerAtATime() {
+            string folder = Host.NewFolder(), output;
+            int exitCode = Host.Bash(string.Format("cd {0} && SOURCE_BUILDER_HOST={0} SOURCE_BUILDER_TOOL={1}/SourceBuilderTool.exe {2}/run /b /s /w:1 2>&1", folder, Host.Output, Host.Stubs), out output);
+            Assert.True(exitCode == 0, output);
+            string[] log = File.ReadAllLines(Path.Combine(folder, "build.log")).Where(x => x.Contains(" Building : ") || x.Contains(" has been built successfully")).ToArray();
+            Assert.Equal(6, log.Length);
+            for (int i = 0; i < log.Length; i += 2)
+                Assert.True(log[i].Contains(" Building : ") && log[i + 1].Contains(" has been built successfully"), string.Join("\n", log));
+            Assert.True(GacUtil.IsAssemblyInGAC("DevExpress.Utils.v21.2"));
+            Assert.Contains("Adding toolbox items of Bin\\Framework\\DevExpress.Utils.v21.2.dll", File.ReadAllText(Path.Combine(folder, "build_ToolboxCreate.log")));
+            Assert.Equal(0, Host.Bash(string.Format("cd {0} && xbuild build.proj", folder), out output));
+        }
+    }
+}
