@@ -22,7 +22,6 @@ namespace SourceBuilderTool.Tests {
 
         public Host() {
             Environment.SetEnvironmentVariable("PATH", Stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
-            NewSuite();
             // stubs/run sets it in the program's config, which Mono's settings reader does not
             // load in a test host.
             string xbuild;
