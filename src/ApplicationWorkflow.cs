@@ -66,14 +66,24 @@ namespace SourceBuilderTool {
         public void StartBuildingProcess() {
             // Order matters. The key comes first, because ApplyPatch writes PublicKeyName.
             // Projects are loaded before patching and building. The GAC and Bin are emptied before
-            // any worker starts.
+            // any worker starts. A step that clears BuildInProgress ends the run before anything
+            // is patched, removed or built.
             if (IsBuildPossible) {
                 BuildInProgress = true;
                 start = DateTime.Now;
                 PrepareStrongKeyNameFile();
+                // No key: the editors are already back, so nothing more is done.
+                if (!BuildInProgress)
+                    return;
                 Logger.Instance.AddText(string.Format("Start building. Version={0}, Configuration={1}", applicationSettings.DXVersionToBuild.Version, applicationSettings.BuildConfiguration), TextItemStatus.Info);
                 RemoveDesignTimeExtensions();
                 LoadAllProjects();
+                // Cross references: no project is built, and the logs, the editors and the exit
+                // code come from FinalizingApplication.
+                if (!BuildInProgress) {
+                    FinalizingApplication(LoadedProjects);
+                    return;
+                }
 
                 if (applicationSettings.ApplyPathInternalVisible) {
                     ApplyPatch();
@@ -130,7 +140,8 @@ namespace SourceBuilderTool {
         public void PrepareStrongKeyNameFile() {
             // Without the sn tool no key is prepared, and PublicKeyName keeps its previous value.
             if (File.Exists(systemSettings.BuildSettings.SNPath)) {
-                // A failed key copy clears the in-progress flag and re-enables the editors.
+                // A failed key copy clears the in-progress flag and re-enables the editors, and
+                // StartBuildingProcess stops.
                 if (!PreparePublicKey()) {
                     BuildInProgress = false;
                     MainForm.Instance.EnableEditors();
@@ -272,8 +283,9 @@ namespace SourceBuilderTool {
             if (!applicationSettings.CommandPromptMode)
                 MainForm.Instance.EnableEditors();
 
-            // Holds what the builder never removed, that is the projects that were never built. It
-            // is null when building was skipped.
+            // Holds what the builder never removed, or every loaded project when cross references
+            // stopped the run, that is the projects that were never built. It is null when building
+            // was skipped.
             if (projects != null) {
                 foreach (Project p in projects) {
                     Logger.Instance.AddText(String.Format("Project was not build: {0}", p.AssemblyName), TextItemStatus.Warning);

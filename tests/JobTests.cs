@@ -52,6 +52,31 @@ namespace SourceBuilderTool.Tests {
         }
 
         [Fact]
+        public void ACrossReferenceEndsTheBuildBeforeAnythingIsPatchedOrBuilt() {
+            ApplicationWorkflow.Instance.PreparePublicKey();
+            string data = Path.Combine(suite.RootFolder, "Sources", "DevExpress.Data", "DevExpress.Data.csproj"), version = SourceFile("DevExpress.Data/AssemblyVersion.cs");
+            File.WriteAllText(data, File.ReadAllText(data).Replace("<Reference Include=\"System\" />", "<Reference Include=\"System\" /><Reference Include=\"DevExpress.Utils.v21.2\" />"));
+            var settings = ApplicationSettings.Instance;
+            settings.CommandPromptMode = settings.RegisterToolbox = settings.BuildMSBuildProjectFile = false;
+            settings.BuildProjects = settings.ApplyPathInternalVisible = ApplicationWorkflow.Instance.IsBuildPossible = true;
+            ApplicationWorkflow.Instance.StartBuildingProcess();
+
+            Assert.Contains(Logger.Instance.Text, x => x.Text.EndsWith("A Cross Reference is found in references of:DevExpress.Data.v21.2"));
+            Assert.Equal(version, SourceFile("DevExpress.Data/AssemblyVersion.cs"));
+            Assert.Empty(Directory.GetFiles(Path.Combine(suite.RootFolder, "Bin", "Framework"), "*.dll"));
+        }
+
+        [Fact]
+        public void TheXafExtensionIsUninstalledByTheVSIXInstallerInProgramFiles() {
+            string programFiles = Path.Combine(Host.NewFolder(), "Program Files"), ide = Path.Combine(programFiles, "Microsoft Visual Studio 14.0", "Common7", "IDE"), output;
+            Directory.CreateDirectory(ide);
+            File.WriteAllText(Path.Combine(ide, "VSIXInstaller.exe"), "#!/bin/sh\necho asked: \"$@\"\n");
+            Assert.Equal(0, Host.Bash("chmod +x '" + ide + "/VSIXInstaller.exe'", out output));
+            DesignExtensionsManager.UninstallXafExtensions(programFiles, suite.RootFolder, "v21.2");
+            Assert.Contains(Logger.Instance.Text, x => x.Text.Contains("VSIXInstaller: asked: /uninstall:DevExpress.ExpressApp.Design.DynamicPackage.v21.2 /q"));
+        }
+
+        [Fact]
         public void ClearingTheGacRemovesTheVersionsAssembliesButTheExcludedOnes() {
             string windows = Host.NewFolder(), gac = Path.Combine(windows, "assembly", "GAC_MSIL"), gac4 = Path.Combine(windows, "Microsoft.NET", "assembly", "GAC_MSIL");
             foreach (string folder in new[] { Path.Combine(gac, "DevExpress.Data.v21.2", "21.2.0.0__1"), Path.Combine(gac, "DevExpress.EasyTest.v21.2"), Path.Combine(gac, "DevExpress.Data.v20.1"), Path.Combine(gac4, "DevExpress.Utils.v21.2") })
@@ -95,7 +120,8 @@ namespace SourceBuilderTool.Tests {
 
         [Fact]
         public void ACommandPromptBuildBuildsAndRegistersEveryProjectOneWorkerAtATime() {
-            string folder = Host.NewFolder(), output;
+            string folder = Path.GetDirectoryName(suite.RootFolder.TrimEnd('/')), output;
+            File.WriteAllText(Path.Combine(suite.RootFolder, "Sources", "buildWinRT.bat"), "echo Building WinRT\r\necho WinRT is built\r\n");
             int exitCode = Host.Bash(string.Format("cd {0} && SOURCE_BUILDER_HOST={0} SOURCE_BUILDER_TOOL={1}/SourceBuilderTool.exe {2}/run /b /s /w:1 2>&1", folder, Host.Output, Host.Stubs), out output);
             Assert.True(exitCode == 0, output);
             string[] log = File.ReadAllLines(Path.Combine(folder, "build.log")).Where(x => x.Contains(" Building : ") || x.Contains(" has been built successfully")).ToArray();
@@ -104,6 +130,7 @@ namespace SourceBuilderTool.Tests {
                 Assert.True(log[i].Contains(" Building : ") && log[i + 1].Contains(" has been built successfully"), string.Join("\n", log));
             Assert.True(GacUtil.IsAssemblyInGAC("DevExpress.Utils.v21.2"));
             Assert.Contains("Adding toolbox items of Bin\\Framework\\DevExpress.Utils.v21.2.dll", File.ReadAllText(Path.Combine(folder, "build_ToolboxCreate.log")));
+            Assert.Contains("Building WinRT\nWinRT is built", File.ReadAllText(Path.Combine(folder, "build.log")));
             Assert.Equal(0, Host.Bash(string.Format("cd {0} && xbuild build.proj", folder), out output));
         }
     }

@@ -34,7 +34,7 @@ namespace SourceBuilderTool.BaseClasses {
                 var vsixInstallerPath = Path.Combine(innerProgramFilesRootPath, string.Format("Microsoft Visual Studio {0}", version), @"Common7\IDE\VSIXInstaller.exe");
                 if (File.Exists(vsixInstallerPath)) {
                     string commandString = string.Format(
-                        "{0} /uninstall:DevExpress.ExpressApp.Design.DynamicPackage.{1} /q", vsixInstallerPath, dxversion);
+                        "\"{0}\" /uninstall:DevExpress.ExpressApp.Design.DynamicPackage.{1} /q", vsixInstallerPath, dxversion);
                     resultLog = CommandPromptOperationHelper.ExecuteCommand(commandString, rootFolder);
                 }
 
