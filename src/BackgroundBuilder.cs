@@ -163,8 +163,11 @@ namespace SourceBuilderTool
             
             TextItem textItem = ProjectsBuilder.BuildProject(project);
 
+            // This runs on the worker's own thread: the lock keeps two workers that finish
+            // together from losing one of their increments.
             if (textItem.Status == TextItemStatus.Success)
-                Logger.Instance.SuccessfullyBuildProjectCount++;
+                lock (Logger.Instance)
+                    Logger.Instance.SuccessfullyBuildProjectCount++;
 
             if (!string.IsNullOrEmpty(textItem.Text))
                 projectBackgroundWorker.ReportProgress((int)textItem.Status, textItem.Text);
