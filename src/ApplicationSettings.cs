@@ -120,12 +120,9 @@ namespace SourceBuilderTool {
                             }
                         }
                     }
-                    // Only Release is recognised. Any other value leaves the current
-                    // configuration.
+                    // The text after the colon is the configuration, for example "/c:Debug".
                     if (param.Contains("/c:")) {
-                        if (param.Contains("Release")) {
-                            Instance.BuildConfiguration = "Release";
-                        }
+                        Instance.BuildConfiguration = param.Substring(param.IndexOf(":", StringComparison.CurrentCulture) + 1, param.Length - param.IndexOf(":", StringComparison.CurrentCulture) - 1);
                     }
                     if (param.Contains("/w:")) {
                         // Reads exactly one character after "/w:". So "/w:8" gives 8 and "/w:12"

@@ -24,7 +24,8 @@ namespace SourceBuilderTool {
         DateTime start = DateTime.MinValue;
 
         /// <summary>
-        /// Records every file copied in by RestoreEntityFrameworkAssemblies.
+        /// Records every file copied in by RestoreEntityFrameworkAssemblies. FinalizingApplication
+        /// deletes them.
         /// </summary>
         List<string> AssembliesToRemoveAfterCompilatilation = new List<string>();
 
@@ -140,8 +141,8 @@ namespace SourceBuilderTool {
         public void PrepareStrongKeyNameFile() {
             // Without the sn tool no key is prepared, and PublicKeyName keeps its previous value.
             if (File.Exists(systemSettings.BuildSettings.SNPath)) {
-                // A failed key copy clears the in-progress flag and re-enables the editors, and
-                // StartBuildingProcess stops.
+                // A failed key copy, or a key dialog closed without a choice, clears the in-progress
+                // flag and re-enables the editors, and StartBuildingProcess stops.
                 if (!PreparePublicKey()) {
                     BuildInProgress = false;
                     MainForm.Instance.EnableEditors();
@@ -271,8 +272,8 @@ namespace SourceBuilderTool {
         /// Handle events after the build process 
         /// </summary>
         public void FinalizingApplication(IList<Project> projects) {
-            // Order: post-build batch files, then toolbox registration, then logs, then process
-            // exit in command-prompt mode.
+            // Order: post-build batch files, then toolbox registration, then removal of the
+            // restored files, then logs, then process exit in command-prompt mode.
             BuildWinRTviaBatFile();
             // Started without waiting, and its output is not logged.
             BuildUWPviaBatFile();
@@ -280,6 +281,8 @@ namespace SourceBuilderTool {
             if (applicationSettings.RegisterToolbox)
                 UpdateToolboxItems();
             #endregion
+            foreach (var file in AssembliesToRemoveAfterCompilatilation)
+                File.Delete(file);
             if (!applicationSettings.CommandPromptMode)
                 MainForm.Instance.EnableEditors();
 
@@ -361,7 +364,7 @@ namespace SourceBuilderTool {
         /// <returns>true if operation was succesfull. false when operation was not performed successfully</returns>
         public bool PreparePublicKey() {
             // In command-prompt mode a missing key is always generated at random. In GUI mode the
-            // user picks random or copy. Any other dialog result leaves KeyTokenPath unchanged.
+            // user picks random or copy. A dialog closed without a choice prepares no key.
             if (!StrongKeyManagerClass.IsKeyExists()) {
                 if (applicationSettings.CommandPromptMode) {
                     StrongKeyManagerClass.GenerateRandomKey(applicationSettings.DXVersionToBuild.SourceFolder, systemSettings.BuildSettings.SNPath);
@@ -376,6 +379,8 @@ namespace SourceBuilderTool {
                             return false;
                         }
                     }
+                    else
+                        return false;
                 }
             }
             else {

@@ -33,7 +33,9 @@ namespace SourceBuilderTool
             // is reported as not built.
             foreach (var p in loadedProjects) { projects.Add(p); }
 
-            FindAJobForFreeWorkers();
+            // As after each completion: with nothing that can be built, the build is finished at
+            // once.
+            if (!IsAllAssembliesWereRebuilt()) FindAJobForFreeWorkers();
 
             // Nothing else keeps the process alive in command-prompt mode. FinalizingApplication
             // ends it once the last worker completes.
@@ -52,10 +54,11 @@ namespace SourceBuilderTool
             // starts them.
             foreach (var worker in workers) {
                 if (!worker.IsBusy && !worker.Locked) {
-                    // Locked is cleared only in worker_RunWorkerCompleted.
-                    worker.Locked = true;
                     Project projectToWork = CheckForProjectToRebuild();
                     if (projectToWork != null) {
+                        // Locked is cleared only in worker_RunWorkerCompleted, so only a worker
+                        // that gets a project is claimed.
+                        worker.Locked = true;
                         worker.Project = projectToWork;
                         projectToWork.Building = true;
                         Logger.Instance.AddText(counter++.ToString(CultureInfo.InvariantCulture) + " Building : " + projectToWork.AssemblyName + " " + projectToWork.TargetFrameworkIdentifier, TextItemStatus.Info);

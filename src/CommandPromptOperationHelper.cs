@@ -47,6 +47,7 @@ namespace SourceBuilderTool {
             result = streamReader.ReadToEnd();
             writer.Close();
             streamReader.Close();
+            process.Close();
             return result;
         }
     }

@@ -11,7 +11,7 @@ namespace SourceBuilderTool {
         public string RootFolder { get; set; }
         public bool SourcesAvailable {
             get {
-                return string.IsNullOrEmpty(SourceFolder);
+                return !string.IsNullOrEmpty(SourceFolder);
             }
         }    
     }

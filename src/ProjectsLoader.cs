@@ -213,7 +213,7 @@ namespace SourceBuilderTool
         /// Handles ".Design" assemblies, except "Designer" ones. It points their Visual Studio and
         /// Windows.Design references at copies in the "dlls" folder under RootFolder through a
         /// HintPath relative to the project folder, then saves the file. A failure on one project
-        /// is caught, and the loop moves on to the next project.
+        /// is caught and logged, and the loop moves on to the next project.
         /// </summary>
         internal static void FixDesignerProjectVS10References(IList<Project> loadedProjects)
         {
@@ -284,8 +284,9 @@ namespace SourceBuilderTool
                     }
                     msBuildProject.Save();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Logger.Instance.AddText(string.Format("Error processing {0}: {1}", designerForVS10.FullPath, ex.Message), TextItemStatus.Error);
                 }
             }
         }

@@ -13,18 +13,21 @@ namespace SourceBuilderTool {
         }
         public static void GenerateRandomKey(string sourceFolder, string snPath) {
             string result = BuildKeyFile(sourceFolder, snPath);
-            Logger.Instance.AddText("The StongKey file has been generated successfully" + result, TextItemStatus.Info);
+            // BuildKeyFile gives an empty result, and has logged the error, when no key was written.
+            if (!string.IsNullOrEmpty(result))
+                Logger.Instance.AddText("The StongKey file has been generated successfully" + result, TextItemStatus.Info);
         }
         public static bool CopyKey() {
-            var ofd = new OpenFileDialog();
-            ofd.Filter = StrongKeyManagerClassStrings.SNKOpenFileDialogFilter;
-            if (ofd.ShowDialog() != DialogResult.OK) return false;
-            if (!File.Exists(ofd.FileName)) return false;
-            // File.Copy without overwrite throws if the key file already exists. The
-            // DevExpress.Key folder must also exist.
-            File.Copy(ofd.FileName, GetSNKeyPath());
-            ApplicationSettings.Instance.KeyTokenPath = GetSNKeyPath();
-            return true;
+            using (var ofd = new OpenFileDialog()) {
+                ofd.Filter = StrongKeyManagerClassStrings.SNKOpenFileDialogFilter;
+                if (ofd.ShowDialog() != DialogResult.OK) return false;
+                if (!File.Exists(ofd.FileName)) return false;
+                // File.Copy without overwrite throws if the key file already exists. The
+                // DevExpress.Key folder must also exist.
+                File.Copy(ofd.FileName, GetSNKeyPath());
+                ApplicationSettings.Instance.KeyTokenPath = GetSNKeyPath();
+                return true;
+            }
         }
         static string BuildKeyFile(string sourceFolder, string snPath) {
             string result = string.Empty;

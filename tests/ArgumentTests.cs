@@ -54,6 +54,17 @@ namespace SourceBuilderTool.Tests {
         }
 
         [Fact]
+        public void ConfigurationFlagSetsTheBuildConfiguration() {
+            try {
+                ApplicationSettings.InitializeParameters(new[] { "/b", "/c:Debug" });
+                Assert.Equal("Debug", ApplicationSettings.Instance.BuildConfiguration);
+            }
+            finally {
+                ApplicationSettings.Instance.BuildConfiguration = "Release";
+            }
+        }
+
+        [Fact]
         public void WorkerFlagReadsOneDigit() {
             ApplicationSettings.InitializeParameters(new[] { "/b", "/w:2" });
             Assert.Equal(2, ApplicationSettings.Instance.WorkerProcessCount);

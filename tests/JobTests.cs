@@ -17,6 +17,29 @@ namespace SourceBuilderTool.Tests {
             return File.ReadAllText(Path.Combine(suite.RootFolder, "Sources", path));
         }
 
+        void AddReference(string project, string reference) {
+            string file = Path.Combine(suite.RootFolder, "Sources", project, project + ".csproj");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<Reference Include=\"System\" />", "<Reference Include=\"System\" /><Reference Include=\"" + reference + "\" />"));
+        }
+
+        /// <summary>
+        /// The suite's host folder, where the program's logs land when it runs through stubs/run.
+        /// </summary>
+        string Folder {
+            get { return Path.GetDirectoryName(suite.RootFolder.TrimEnd('/')); }
+        }
+
+        /// <summary>
+        /// Runs the program through stubs/run and returns the lines of build.log that start or end
+        /// a project's build.
+        /// </summary>
+        string[] RunBuild(string arguments) {
+            string output;
+            int exitCode = Host.Bash(string.Format("cd {0} && SOURCE_BUILDER_HOST={0} SOURCE_BUILDER_TOOL={1}/SourceBuilderTool.exe {2}/run {3} 2>&1", Folder, Host.Output, Host.Stubs, arguments), out output);
+            Assert.True(exitCode == 0, output);
+            return File.ReadAllLines(Path.Combine(Folder, "build.log")).Where(x => x.Contains(" Building : ") || x.Contains(" has been built successfully")).ToArray();
+        }
+
         [Fact]
         public void AMissingKeyIsMadeBySnAndAnExistingOneReused() {
             Assert.True(ApplicationWorkflow.Instance.PreparePublicKey());
@@ -54,8 +77,8 @@ namespace SourceBuilderTool.Tests {
         [Fact]
         public void ACrossReferenceEndsTheBuildBeforeAnythingIsPatchedOrBuilt() {
             ApplicationWorkflow.Instance.PreparePublicKey();
-            string data = Path.Combine(suite.RootFolder, "Sources", "DevExpress.Data", "DevExpress.Data.csproj"), version = SourceFile("DevExpress.Data/AssemblyVersion.cs");
-            File.WriteAllText(data, File.ReadAllText(data).Replace("<Reference Include=\"System\" />", "<Reference Include=\"System\" /><Reference Include=\"DevExpress.Utils.v21.2\" />"));
+            string version = SourceFile("DevExpress.Data/AssemblyVersion.cs");
+            AddReference("DevExpress.Data", "DevExpress.Utils.v21.2");
             var settings = ApplicationSettings.Instance;
             settings.CommandPromptMode = settings.RegisterToolbox = settings.BuildMSBuildProjectFile = false;
             settings.BuildProjects = settings.ApplyPathInternalVisible = ApplicationWorkflow.Instance.IsBuildPossible = true;
@@ -120,18 +143,34 @@ namespace SourceBuilderTool.Tests {
 
         [Fact]
         public void ACommandPromptBuildBuildsAndRegistersEveryProjectOneWorkerAtATime() {
-            string folder = Path.GetDirectoryName(suite.RootFolder.TrimEnd('/')), output;
+            string output;
             File.WriteAllText(Path.Combine(suite.RootFolder, "Sources", "buildWinRT.bat"), "echo Building WinRT\r\necho WinRT is built\r\n");
-            int exitCode = Host.Bash(string.Format("cd {0} && SOURCE_BUILDER_HOST={0} SOURCE_BUILDER_TOOL={1}/SourceBuilderTool.exe {2}/run /b /s /w:1 2>&1", folder, Host.Output, Host.Stubs), out output);
-            Assert.True(exitCode == 0, output);
-            string[] log = File.ReadAllLines(Path.Combine(folder, "build.log")).Where(x => x.Contains(" Building : ") || x.Contains(" has been built successfully")).ToArray();
+            string[] log = RunBuild("/b /s /w:1");
             Assert.Equal(6, log.Length);
             for (int i = 0; i < log.Length; i += 2)
                 Assert.True(log[i].Contains(" Building : ") && log[i + 1].Contains(" has been built successfully"), string.Join("\n", log));
             Assert.True(GacUtil.IsAssemblyInGAC("DevExpress.Utils.v21.2"));
-            Assert.Contains("Adding toolbox items of Bin\\Framework\\DevExpress.Utils.v21.2.dll", File.ReadAllText(Path.Combine(folder, "build_ToolboxCreate.log")));
-            Assert.Contains("Building WinRT\nWinRT is built", File.ReadAllText(Path.Combine(folder, "build.log")));
-            Assert.Equal(0, Host.Bash(string.Format("cd {0} && xbuild build.proj", folder), out output));
+            Assert.Contains("Adding toolbox items of Bin\\Framework\\DevExpress.Utils.v21.2.dll", File.ReadAllText(Path.Combine(Folder, "build_ToolboxCreate.log")));
+            Assert.Contains("Building WinRT\nWinRT is built", File.ReadAllText(Path.Combine(Folder, "build.log")));
+            Assert.Equal(0, Host.Bash(string.Format("cd {0} && xbuild build.proj", Folder), out output));
+        }
+
+        [Fact]
+        public void ProjectsThatBecomeReadyTogetherBuildOnTheFreeWorkersTogether() {
+            AddReference("DevExpress.Utils.Design", "DevExpress.Data.v21.2");
+            string[] log = RunBuild("/b /w:2");
+            // DevExpress.Data first, alone; then both projects that reference it at once.
+            Assert.True(log[0].Contains(" Building : DevExpress.Data") && log[2].Contains(" Building : ") && log[3].Contains(" Building : "), string.Join("\n", log));
+        }
+
+        [Fact]
+        public void ABuildWithNothingThatCanBeBuiltIsFinishedAtOnce() {
+            var settings = ApplicationSettings.Instance;
+            settings.CommandPromptMode = settings.RegisterToolbox = false;
+            ApplicationWorkflow.Instance.BuildInProgress = true;
+            new BackgroundBuilder().BuildProjects(new[] { new Project() { AssemblyName = "Unresolved", IsSomeReferencesMissing = true } });
+            Assert.False(ApplicationWorkflow.Instance.BuildInProgress);
+            Assert.Contains(Logger.Instance.Text, x => x.Text.EndsWith("Project was not build: Unresolved"));
         }
     }
 }

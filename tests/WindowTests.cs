@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -34,6 +35,29 @@ namespace SourceBuilderTool.Tests {
                 form.EnableEditors();
                 Assert.True(build.Enabled && Find<ComboBox>(form).Enabled);
             }
+        }
+
+        [Fact]
+        public void ClosingTheKeyDialogWithoutAChoiceEndsTheBuildBeforeItStarts() {
+            Host.NewSuite();
+            var settings = ApplicationSettings.Instance;
+            settings.CommandPromptMode = false;
+            settings.KeyTokenPath = null;
+            ApplicationWorkflow.Instance.IsBuildPossible = true;
+            int logged = Logger.Instance.Text.Count;
+            EventHandler close = (s, e) => {
+                foreach (var dialog in Application.OpenForms.OfType<StrongKeySelectionForm>().ToArray())
+                    dialog.Close();
+            };
+            Application.Idle += close;
+            try {
+                ApplicationWorkflow.Instance.StartBuildingProcess();
+            }
+            finally {
+                Application.Idle -= close;
+            }
+            Assert.False(ApplicationWorkflow.Instance.BuildInProgress);
+            Assert.DoesNotContain(Logger.Instance.Text.Skip(logged), x => x.Text.Contains("Start building"));
         }
 
         [Fact]

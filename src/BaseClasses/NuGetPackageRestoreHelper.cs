@@ -103,6 +103,7 @@ namespace SourceBuilderTool.BaseClasses
             {
                 result = pProcess.StandardOutput.ReadLine();
             }
+            pProcess.Close();
             if (string.IsNullOrEmpty(result))
             {
                 Logger.Instance.AddText("vswhere: msbuild.exe not found", TextItemStatus.Error);

@@ -17,14 +17,14 @@ namespace SourceBuilderTool.Builder
                 return null;
             }
 
-            FileStream fs = File.Open(SNKPath, FileMode.Open, FileAccess.Read);
-            var snkPair = new System.Reflection.StrongNameKeyPair(fs);
-            string tokenName = StrongNameKeyHelper.GetPublicKeyTokenName(snkPair);
-            var result = new PublicKeys(tokenName, GetPublicKeyToken(snkPair));
-            Logger.Instance.AddText(string.Format("Public key token: {0}", tokenName), TextItemStatus.Info);
-                    
-            fs.Close();
-            return result;
+            using (FileStream fs = File.Open(SNKPath, FileMode.Open, FileAccess.Read))
+            {
+                var snkPair = new System.Reflection.StrongNameKeyPair(fs);
+                string tokenName = StrongNameKeyHelper.GetPublicKeyTokenName(snkPair);
+                var result = new PublicKeys(tokenName, GetPublicKeyToken(snkPair));
+                Logger.Instance.AddText(string.Format("Public key token: {0}", tokenName), TextItemStatus.Info);
+                return result;
+            }
         }
 
         static string GetPublicKeyTokenName(System.Reflection.StrongNameKeyPair k)
