@@ -35,8 +35,8 @@ namespace SourceBuilderTool {
         public String BuildConfiguration { get; set; }
         public Dxperience DXVersionToBuild { get; set; }
         public String KeyTokenPath { get; set; }
+        public String PublicKey { get; set; }
         public String PublicKeyToken { get; set; }
-        public String PublicKeyName { get; set; }
         /// <summary>
         /// Created on first access, so callers can AddRange without a null check.
         /// </summary>

@@ -65,7 +65,7 @@ namespace SourceBuilderTool {
         /// Invokes build of the DX projects
         /// </summary>
         public void StartBuildingProcess() {
-            // Order matters. The key comes first, because ApplyPatch writes PublicKeyName.
+            // Order matters. The key comes first, because ApplyPatch writes PublicKeyToken.
             // Projects are loaded before patching and building. The GAC and Bin are emptied before
             // any worker starts. A step that clears BuildInProgress ends the run before anything
             // is patched, removed or built.
@@ -139,7 +139,7 @@ namespace SourceBuilderTool {
         /// Generates strong key name file if it does not exist, updates AssmeblyVersionCustom.cs files to be signed
         /// </summary>
         public void PrepareStrongKeyNameFile() {
-            // Without the sn tool no key is prepared, and PublicKeyName keeps its previous value.
+            // Without the sn tool no key is prepared, and PublicKeyToken keeps its previous value.
             if (File.Exists(systemSettings.BuildSettings.SNPath)) {
                 // A failed key copy, or a key dialog closed without a choice, clears the in-progress
                 // flag and re-enables the editors, and StartBuildingProcess stops.
@@ -215,10 +215,10 @@ namespace SourceBuilderTool {
                 string projectDirectory = Directory.GetParent(p.FullPath).ToString();
                 string[] assemblyInfoFiles = Directory.GetFiles(projectDirectory, "AssemblyVersion.cs", SearchOption.AllDirectories);
                 foreach (var file in assemblyInfoFiles)
-                    ProjectFileUpdater.ApplyPatchInternalVisibleToFiles(file, applicationSettings.PublicKeyName);
+                    ProjectFileUpdater.ApplyPatchInternalVisibleToFiles(file, applicationSettings.PublicKeyToken);
                 assemblyInfoFiles = Directory.GetFiles(projectDirectory, "AssemblyInfo.cs", SearchOption.AllDirectories);
                 foreach (var file in assemblyInfoFiles)
-                    ProjectFileUpdater.ApplyPatchInternalVisibleToFiles(file, applicationSettings.PublicKeyName);
+                    ProjectFileUpdater.ApplyPatchInternalVisibleToFiles(file, applicationSettings.PublicKeyToken);
             }
         }
 
@@ -389,11 +389,11 @@ namespace SourceBuilderTool {
                 applicationSettings.KeyTokenPath = Path.Combine(ApplicationSettings.Instance.DXVersionToBuild.SourceFolder, "DevExpress.Key", "StrongKey.snk");
             }
 
-            // Token and name both come from the key file. ApplyPatch writes PublicKeyName into the
-            // assembly-info files.
-            var tokenInfo = StrongNameKeyHelper.GetPublicKeyToken(applicationSettings.KeyTokenPath);
-            ApplicationSettings.Instance.PublicKeyToken = tokenInfo.PublicKeyToken;
-            ApplicationSettings.Instance.PublicKeyName = tokenInfo.PublicKeyName;
+            // The key and its token both come from the key file. ApplyPatch writes PublicKeyToken
+            // into the assembly-info files.
+            var publicKeys = StrongNameKeyHelper.GetPublicKeys(applicationSettings.KeyTokenPath);
+            ApplicationSettings.Instance.PublicKey = publicKeys.PublicKey;
+            ApplicationSettings.Instance.PublicKeyToken = publicKeys.PublicKeyToken;
             return true;
         }
 

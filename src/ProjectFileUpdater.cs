@@ -10,7 +10,7 @@ namespace SourceBuilderTool {
         public static void ApplyPatchInternalVisibleToFiles(string file, string token) {
             string fileContent = File.ReadAllText(file);
 
-            var result = fileContent.Replace(DevExpressKeysStrings.PublicKeyTokenName, token);
+            var result = fileContent.Replace(DevExpressKeysStrings.PublicKeyToken, token);
 
             result = ProjectUpdater.PatchInternalVisibleToContent(result);
 

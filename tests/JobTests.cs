@@ -48,14 +48,14 @@ namespace SourceBuilderTool.Tests {
             string sn = SystemSettings.Instance.BuildSettings.SNPath;
             Assert.Equal(0, ProjectsBuilder.RunTool(sn, string.Format("-p \"{0}\" \"{0}.pub\"", key), out output));
             Assert.Equal(0, ProjectsBuilder.RunTool(sn, string.Format("-tp \"{0}.pub\"", key), out output));
-            Assert.Contains(ApplicationSettings.Instance.PublicKeyToken, Regex.Replace(output, @"\s", ""));
-            Assert.Contains("Public Key Token: " + ApplicationSettings.Instance.PublicKeyName, output);
+            Assert.Contains(ApplicationSettings.Instance.PublicKey, Regex.Replace(output, @"\s", ""));
+            Assert.Contains("Public Key Token: " + ApplicationSettings.Instance.PublicKeyToken, output);
 
-            string token = ApplicationSettings.Instance.PublicKeyName;
+            string token = ApplicationSettings.Instance.PublicKeyToken;
             ApplicationSettings.Instance.KeyTokenPath = null;
             Assert.True(ApplicationWorkflow.Instance.PreparePublicKey());
             Assert.Equal(key, ApplicationSettings.Instance.KeyTokenPath);
-            Assert.Equal(token, ApplicationSettings.Instance.PublicKeyName);
+            Assert.Equal(token, ApplicationSettings.Instance.PublicKeyToken);
         }
 
         [Fact]
@@ -68,9 +68,9 @@ namespace SourceBuilderTool.Tests {
             ApplicationWorkflow.Instance.StartBuildingProcess();
 
             string version = SourceFile("DevExpress.Data/AssemblyVersion.cs"), info = SourceFile("DevExpress.Data/Properties/AssemblyInfo.cs");
-            Assert.Contains("\"" + settings.PublicKeyName + "\"", version);
-            Assert.DoesNotContain(DevExpressKeysStrings.PublicKeyTokenName, version);
-            Assert.Contains("PublicKey=" + settings.PublicKeyToken + "\"", info);
+            Assert.Contains("\"" + settings.PublicKeyToken + "\"", version);
+            Assert.DoesNotContain(DevExpressKeysStrings.PublicKeyToken, version);
+            Assert.Contains("PublicKey=" + settings.PublicKey + "\"", info);
             Assert.Contains("<DebugType>pdbonly</DebugType>", SourceFile("DevExpress.Utils/DevExpress.Utils.csproj"));
         }
 

@@ -10,7 +10,7 @@ namespace SourceBuilderTool.Builder
         /// Returns null when the file does not exist. The result holds the hex public key token and
         /// the whole public key as hex.
         /// </summary>
-        public static PublicKeys GetPublicKeyToken(string SNKPath)
+        public static PublicKeys GetPublicKeys(string SNKPath)
         {
             if (!File.Exists(SNKPath))
             {
@@ -20,19 +20,19 @@ namespace SourceBuilderTool.Builder
             using (FileStream fs = File.Open(SNKPath, FileMode.Open, FileAccess.Read))
             {
                 var snkPair = new System.Reflection.StrongNameKeyPair(fs);
-                string tokenName = StrongNameKeyHelper.GetPublicKeyTokenName(snkPair);
-                var result = new PublicKeys(tokenName, GetPublicKeyToken(snkPair));
-                Logger.Instance.AddText(string.Format("Public key token: {0}", tokenName), TextItemStatus.Info);
+                string token = StrongNameKeyHelper.GetPublicKeyToken(snkPair);
+                var result = new PublicKeys(token, GetPublicKey(snkPair));
+                Logger.Instance.AddText(string.Format("Public key token: {0}", token), TextItemStatus.Info);
                 return result;
             }
         }
 
-        static string GetPublicKeyTokenName(System.Reflection.StrongNameKeyPair k)
+        static string GetPublicKeyToken(System.Reflection.StrongNameKeyPair k)
         {
             return ByteArrayToString(GetPublicKeyToken(k.PublicKey));
         }        
 
-        static string GetPublicKeyToken(System.Reflection.StrongNameKeyPair snkPair)
+        static string GetPublicKey(System.Reflection.StrongNameKeyPair snkPair)
         {
             return ByteArrayToString(snkPair.PublicKey);
         }
@@ -71,22 +71,22 @@ namespace SourceBuilderTool.Builder
 
     public class PublicKeys
     {
-        string _publicKeyName;
         string _publicKeyToken;
-        public PublicKeys(string publicKeyName, string publicKeyToken)
+        string _publicKey;
+        public PublicKeys(string publicKeyToken, string publicKey)
         {
-            _publicKeyName = publicKeyName;
             _publicKeyToken = publicKeyToken;
-        }
-
-        public string PublicKeyName
-        {
-            get { return _publicKeyName; }
+            _publicKey = publicKey;
         }
 
         public string PublicKeyToken
         {
             get { return _publicKeyToken; }
+        }
+
+        public string PublicKey
+        {
+            get { return _publicKey; }
         }
     }
 }
