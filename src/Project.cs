@@ -20,11 +20,11 @@ namespace SourceBuilderTool
         /// <summary>
         /// Path of packages.config beside the project file, or an empty string when there is none.
         /// </summary>
-        public string PackagesJson
+        public string PackagesConfig
         {
             get {
-                var packagesJson = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(FullPath), "packages.config");
-                if (System.IO.File.Exists(packagesJson)) { return packagesJson; }
+                var packagesConfig = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(FullPath), "packages.config");
+                if (System.IO.File.Exists(packagesConfig)) { return packagesConfig; }
                 else return string.Empty;
             }
         }

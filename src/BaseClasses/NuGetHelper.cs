@@ -42,11 +42,11 @@ namespace SourceBuilderTool.BaseClasses
             }
             var sb = new StringBuilder();
             sb.AppendLine("=== NuGet Packages restoration log ===");
-            // Only loaded projects with a non-empty PackagesJson are restored, each into a
+            // Only loaded projects with a non-empty PackagesConfig are restored, each into a
             // "packages" folder beside its project file.
             foreach (Project item in ApplicationWorkflow.Instance.LoadedProjects)
             {
-                if (!string.IsNullOrEmpty(item.PackagesJson))
+                if (!string.IsNullOrEmpty(item.PackagesConfig))
                 {
                     string dir = Path.Combine(Path.GetDirectoryName(item.FullPath), "packages");
                     if (!Directory.Exists(dir))
@@ -54,7 +54,7 @@ namespace SourceBuilderTool.BaseClasses
                         Directory.CreateDirectory(dir);
                     }
                     Logger.Instance.AddText("Restoring NuGet packages for " + item.AssemblyName, TextItemStatus.Info);
-                    var result = CommandPromptOperationHelper.ExecuteCommand(string.Format("nuget.exe restore \"{0}\" /NonInteractive /Verbosity \"detailed\" /PackagesDirectory \"{1}\"", item.PackagesJson, dir), nugetPath);
+                    var result = CommandPromptOperationHelper.ExecuteCommand(string.Format("nuget.exe restore \"{0}\" /NonInteractive /Verbosity \"detailed\" /PackagesDirectory \"{1}\"", item.PackagesConfig, dir), nugetPath);
                     sb.AppendLine(result);
                 }
             }
