@@ -114,9 +114,9 @@ namespace SourceBuilderTool {
                     // name contains the value wins. With no match, the default stays.
                     if (param.Contains("/v:")) {
                         string buildVersion = param.Substring(param.IndexOf(":", StringComparison.CurrentCulture) + 1, param.Length - param.IndexOf(":", StringComparison.CurrentCulture) - 1);
-                        foreach (Dxperience i in SystemSettings.Instance.DXVersionsInstalled) {
-                            if (i.Version.Contains(buildVersion)) {
-                                Instance.DXVersionToBuild = i;
+                        foreach (Dxperience installedVersion in SystemSettings.Instance.DXVersionsInstalled) {
+                            if (installedVersion.Version.Contains(buildVersion)) {
+                                Instance.DXVersionToBuild = installedVersion;
                             }
                         }
                     }

@@ -27,7 +27,7 @@ namespace SourceBuilderTool {
         /// Records every file copied in by RestoreEntityFrameworkAssemblies. FinalizingApplication
         /// deletes them.
         /// </summary>
-        List<string> AssembliesToRemoveAfterCompilatilation = new List<string>();
+        List<string> AssembliesToRemoveAfterCompilation = new List<string>();
 
         public bool BuildInProgress { get; set; }
         public bool IsBuildPossible { get; set; }
@@ -122,7 +122,7 @@ namespace SourceBuilderTool {
 
                     #endregion
                     // Placed after the Bin cleanup. The copied files are tracked in
-                    // AssembliesToRemoveAfterCompilatilation.
+                    // AssembliesToRemoveAfterCompilation.
                     RestoreEntityFrameworkAssemblies();
 
                     // Returns as soon as the first workers are started. FinalizingApplication is
@@ -189,7 +189,7 @@ namespace SourceBuilderTool {
                     var destinationFile = Path.Combine(targetFolder, Path.GetFileName(file));
                     File.Copy(file, destinationFile, true);
                     if (File.Exists(destinationFile)) {
-                        AssembliesToRemoveAfterCompilatilation.Add(destinationFile);
+                        AssembliesToRemoveAfterCompilation.Add(destinationFile);
                     }
                 }
                 Logger.Instance.AddText("EntityFramework assemblies restored", TextItemStatus.Info);
@@ -281,7 +281,7 @@ namespace SourceBuilderTool {
             if (applicationSettings.RegisterToolbox)
                 UpdateToolboxItems();
             #endregion
-            foreach (var file in AssembliesToRemoveAfterCompilatilation)
+            foreach (var file in AssembliesToRemoveAfterCompilation)
                 File.Delete(file);
             if (!applicationSettings.CommandPromptMode)
                 MainForm.Instance.EnableEditors();

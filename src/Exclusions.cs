@@ -67,8 +67,8 @@ namespace SourceBuilderTool {
         public static bool IsUWPProject(Project project) {
             try {
                 using (StreamReader sr = new StreamReader(project.FullPath)) {
-                    string line = sr.ReadToEnd();
-                    if (line.Contains(UWPProjectGUID) || IsUWPProject(project, line) ||
+                    string content = sr.ReadToEnd();
+                    if (content.Contains(UWPProjectGUID) || IsUWPProject(project, content) ||
                         project.AssemblyName.StartsWith("DevExpress.Core") && project.AssemblyName.EndsWith("Design")) {
                         return true;
                     }
@@ -78,9 +78,9 @@ namespace SourceBuilderTool {
             return false;
         }
 
-        static bool IsUWPProject(Project project, string line) {
-            return line.Contains(@"<OutputPath>..\..\Bin\UAP\") ||
-                line.Contains(@"<OutputPath>..\..\Bin\UWP\") || 
+        static bool IsUWPProject(Project project, string content) {
+            return content.Contains(@"<OutputPath>..\..\Bin\UAP\") ||
+                content.Contains(@"<OutputPath>..\..\Bin\UWP\") || 
                 project.AssemblyName.StartsWith("DevExpress.UI.XAML");
         }
 

@@ -60,21 +60,21 @@ namespace SourceBuilderTool
         {
             foreach (var project in loadedProjects)
             {                
-                foreach (var asseblyName in project.ProjectReferences)
+                foreach (var assemblyName in project.ProjectReferences)
                 {
-                    if (!Exclusions.IsAssemblyToRemoveFromReferencesList(asseblyName))
+                    if (!Exclusions.IsAssemblyToRemoveFromReferencesList(assemblyName))
                     {
-                        Project fundedProject = FindProjectByNameAndTargetPlatform(loadedProjects, asseblyName, project.TargetFrameworkIdentifier);
-                        if (fundedProject != null)
+                        Project foundProject = FindProjectByNameAndTargetPlatform(loadedProjects, assemblyName, project.TargetFrameworkIdentifier);
+                        if (foundProject != null)
                         {
-                            project.DXProjectReferences.Add(fundedProject);
+                            project.DXProjectReferences.Add(foundProject);
                         }
                         else
                         {
-                            if (asseblyName.Contains("DevExpress"))
+                            if (assemblyName.Contains("DevExpress"))
                             {
                                 project.IsSomeReferencesMissing = true;
-                                Logger.Instance.AddText(string.Format("Reference not found. Project: {0} Reference: {1} {2}",project.AssemblyName, asseblyName, project.TargetFrameworkIdentifier), TextItemStatus.Error);
+                                Logger.Instance.AddText(string.Format("Reference not found. Project: {0} Reference: {1} {2}",project.AssemblyName, assemblyName, project.TargetFrameworkIdentifier), TextItemStatus.Error);
                             }
                         }
                     }

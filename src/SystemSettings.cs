@@ -80,10 +80,10 @@ namespace SourceBuilderTool {
                 if (name.Contains("21.2")) {
                     // Sub-paths are appended to RootDirectory without a separator, so the value is
                     // expected to end with a backslash.
-                    var component = key.OpenSubKey(name).GetValue("RootDirectory").ToString();
+                    var rootDirectory = key.OpenSubKey(name).GetValue("RootDirectory").ToString();
                     string newPath = "";
-                    if (Directory.Exists(component + @"Sources\DevExpress.Data\")) {
-                        newPath = component + @"Sources\";
+                    if (Directory.Exists(rootDirectory + @"Sources\DevExpress.Data\")) {
+                        newPath = rootDirectory + @"Sources\";
                         // Drops the first character of the key name and parses the rest with the
                         // invariant culture. For example, one letter followed by "21.2" gives 21.2
                         // in any locale. Non-numeric text throws FormatException.
@@ -92,19 +92,19 @@ namespace SourceBuilderTool {
                             DXVersionsInstalled.Add(new Dxperience
                             {
                                 Version = name,
-                                RootFolder = component,
+                                RootFolder = rootDirectory,
                                 SourceFolder = newPath
                             });
                         }
                     }
-                    else if (Directory.Exists(component + @"\Components\Sources\DevExpress.Data\")) {
-                        newPath = component + @"Components\Sources\";
+                    else if (Directory.Exists(rootDirectory + @"\Components\Sources\DevExpress.Data\")) {
+                        newPath = rootDirectory + @"Components\Sources\";
                         var versionnumber = Convert.ToDouble(name.Substring(1), CultureInfo.InvariantCulture);
                         if (versionnumber > 12.1) {
                             DXVersionsInstalled.Add(new Dxperience
                             {
                                 Version = name,
-                                RootFolder = component,
+                                RootFolder = rootDirectory,
                                 SourceFolder = newPath
                             });
                         }

@@ -34,8 +34,8 @@ namespace SourceBuilderTool.BaseClasses
             // The projects to patch are expected under a "Sources" folder inside nugetPath.
             string dxPath = Path.Combine(nugetPath, "Sources");
             string path = nugetPath;
-            var nugetExecutableDir = DownloadNuget(path);
-            if (string.IsNullOrEmpty(nugetExecutableDir))
+            var nugetExecutablePath = DownloadNuget(path);
+            if (string.IsNullOrEmpty(nugetExecutablePath))
             {
                 Logger.Instance.AddText("Error downloading nuget.exe", TextItemStatus.Error);
                 return false;
@@ -70,7 +70,7 @@ namespace SourceBuilderTool.BaseClasses
             }
             // Install must run before patching, since hint paths are computed against the packages
             // folder these installs fill.
-            RestoreNuGetPackages(packages, nugetPath, nugetExecutableDir);
+            RestoreNuGetPackages(packages, nugetPath, nugetExecutablePath);
             PatchDevExpressProjectsReferences(packages, dxPath);
             return true;
         }
@@ -85,17 +85,17 @@ namespace SourceBuilderTool.BaseClasses
         /// </summary>
         internal static void PatchDevExpressProjectsReferences(string packages, string root)
         {
-            var consts = new NuGetPackageRestoreHelper();
-            consts.DevExpressProjects = new List<DevExpressProject>();
+            var projectsToPatch = new NuGetPackageRestoreHelper();
+            projectsToPatch.DevExpressProjects = new List<DevExpressProject>();
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(ManifestResourcePrefix + ProjectsConfigurationXmlResource))
             using (XmlReader reader = XmlReader.Create(stream))
             {
-                XmlSerializer s = new XmlSerializer(consts.GetType());
+                XmlSerializer s = new XmlSerializer(projectsToPatch.GetType());
                 // The "as" cast yields null if the resource deserializes to another type, which
                 // would throw on the loop below.
-                consts = s.Deserialize(reader) as NuGetPackageRestoreHelper;
+                projectsToPatch = s.Deserialize(reader) as NuGetPackageRestoreHelper;
             }
-            foreach (var devExpressProject in consts.DevExpressProjects)
+            foreach (var devExpressProject in projectsToPatch.DevExpressProjects)
             {
                 // A null SubFolder is treated as empty, so the path becomes
                 // root\Project\Project.csproj.
@@ -121,10 +121,10 @@ namespace SourceBuilderTool.BaseClasses
                             var reference = project.Items.Where(x => x.ItemType == "Reference").Where(x => x.EvaluatedInclude.Contains(refPath.Reference)).ToArray();
                             if (reference.Count() > 0)
                             {
-                                string devexrpessPath = Path.Combine(root, devExpressProject.SubFolder ?? string.Empty, devExpressProject.Project);
+                                string devExpressPath = Path.Combine(root, devExpressProject.SubFolder ?? string.Empty, devExpressProject.Project);
                                 // Example: packages C:\p, HintPath "A.1.0\lib\A.dll", project
                                 // folder C:\n\Sources\X gives "..\..\..\p\A.1.0\lib\A.dll".
-                                string relativeFilePath = PathHelper.GetRelativePath(Path.Combine(packages, refPath.HintPath), devexrpessPath);
+                                string relativeFilePath = PathHelper.GetRelativePath(Path.Combine(packages, refPath.HintPath), devExpressPath);
                                 reference[0].SetMetadataValue("HintPath", relativeFilePath);
                             }
                             else
@@ -156,12 +156,12 @@ namespace SourceBuilderTool.BaseClasses
         /// </summary>
         internal static void RestoreNuGetPackages(string packages, string nugetPath, string nuget)
         {
-            NuGetPackages consts = new NuGetPackages() { Packages = new List<NuGetPackage>() };
+            NuGetPackages packagesToInstall = new NuGetPackages() { Packages = new List<NuGetPackage>() };
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(ManifestResourcePrefix + PackagesXmlResource))
             using (XmlReader reader = XmlReader.Create(stream))
             {
-                XmlSerializer s = new XmlSerializer(consts.GetType());
-                consts = s.Deserialize(reader) as NuGetPackages;
+                XmlSerializer s = new XmlSerializer(packagesToInstall.GetType());
+                packagesToInstall = s.Deserialize(reader) as NuGetPackages;
             }
             var sb = new StringBuilder();
             if (File.Exists("nugetLog.txt"))
@@ -169,7 +169,7 @@ namespace SourceBuilderTool.BaseClasses
                 sb.Append(File.ReadAllText("nugetLog.txt"));
             }
             sb.AppendLine("=== NuGet Packages install log ===");
-            foreach (var package in consts.Packages)
+            foreach (var package in packagesToInstall.Packages)
             {
                 Logger.Instance.AddText("Restoring NuGet packages: " + package.PackageName + ", version: " + package.PackageVersion, TextItemStatus.Info);
                 string result = CommandPromptOperationHelper.ExecuteCommand(string.Format("nuget.exe install {0} /NonInteractive /Version {1} /Verbosity \"detailed\" /OutPutDirectory \"{2}\"",
