@@ -147,9 +147,6 @@ namespace SourceBuilderTool {
                     BuildInProgress = false;
                     MainForm.Instance.EnableEditors();
                 }
-                else {
-
-                }
             }
             else
                 Logger.Instance.AddText("Sn tool is not found, public key part", TextItemStatus.Error);
@@ -161,7 +158,7 @@ namespace SourceBuilderTool {
         /// responsive while it waits.
         /// </summary>
         void RemoveDesignTimeExtensions() {
-            var worker = new BackgroundWorker() { };
+            var worker = new BackgroundWorker();
             worker.DoWork += Worker_DoWork;
             Logger.Instance.AddText("Removing design time extensions", TextItemStatus.Info);
             worker.RunWorkerAsync();

@@ -12,9 +12,7 @@ namespace SourceBuilderTool
         /// </summary>
         public static string PatchInternalVisibleToContent(string fileContent)
         {
-            string destFileContent = fileContent;
-            destFileContent = destFileContent.Replace(DevExpressKeysStrings.PublicKey, ApplicationSettings.Instance.PublicKey);
-            return destFileContent;
+            return fileContent.Replace(DevExpressKeysStrings.PublicKey, ApplicationSettings.Instance.PublicKey);
         }
     }
 

@@ -87,10 +87,9 @@ namespace SourceBuilderTool
                 if (allChildReferences.Contains(project))
                     messages.Add("A Cross Reference is found in references of:" + project.AssemblyName);
             }
-            string[] messagesArray = messages.ToArray();
-            if (messagesArray.Length != 0)
+            if (messages.Count != 0)
             {
-                foreach (var msg in messagesArray)
+                foreach (var msg in messages)
                     Logger.Instance.AddText(msg, TextItemStatus.Error);
                 ApplicationWorkflow.Instance.IsBuildPossible = false;
                 ApplicationWorkflow.Instance.BuildInProgress = false;
@@ -340,7 +339,7 @@ namespace SourceBuilderTool
                 // other spacing or quoting leaves the import in place.
                 var res = txt.Replace(@"<Import Project=""..\..\..\DesignTools.targets"" />", @"");
                 File.WriteAllText(project.FullPath, res);
-                Logger.Instance.AddText(string.Format("Patched - DevExpress.Xpf.Core.DesignTools"), TextItemStatus.Info);
+                Logger.Instance.AddText("Patched - DevExpress.Xpf.Core.DesignTools", TextItemStatus.Info);
 
                 // This shares a try block with the patch above, so it is skipped when that project
                 // is missing or fails.
@@ -348,7 +347,7 @@ namespace SourceBuilderTool
                 var txt_v16_10 = File.ReadAllText(project_v16_10.FullPath);
                 var res_v16_10 = txt_v16_10.Replace(@"<Import Project=""..\..\..\DesignTools.targets"" />", @"");
                 File.WriteAllText(project_v16_10.FullPath, res_v16_10);
-                Logger.Instance.AddText(string.Format("Patched - DevExpress.Xpf.Core.DesignTools.v16.10"), TextItemStatus.Info);
+                Logger.Instance.AddText("Patched - DevExpress.Xpf.Core.DesignTools.v16.10", TextItemStatus.Info);
 
             }
             catch (Exception exc)
@@ -364,7 +363,7 @@ namespace SourceBuilderTool
                 var txt = File.ReadAllText(filePath);
                 var res = txt.Replace("using DevExpress.Map.Tests;","").Replace("[IgnoreNamespaceChecking]","");
                 File.WriteAllText(filePath, res);
-                Logger.Instance.AddText(string.Format("Patched = PropertyMapping.cs"), TextItemStatus.Info);
+                Logger.Instance.AddText("Patched = PropertyMapping.cs", TextItemStatus.Info);
             }
             catch (Exception exc) 
             {
@@ -378,7 +377,7 @@ namespace SourceBuilderTool
                 var txt = File.ReadAllText(filePath);
                 var res = txt.Replace("using DevExpress.Internal;", "");
                 File.WriteAllText(filePath, res);
-                Logger.Instance.AddText(string.Format("Patched = Logify.cs.cs"), TextItemStatus.Info);
+                Logger.Instance.AddText("Patched = Logify.cs.cs", TextItemStatus.Info);
             }
             catch (Exception exc)
             {

@@ -34,7 +34,7 @@ namespace SourceBuilderTool {
             string SNKeyPath = GetSNKeyPath();
             // Paths are quoted so spaces survive. "sn -k" writes a new key pair to the key path.
             var argument = "\"" + snPath + "\"" + " -k " + "\"" + SNKeyPath + "\"";
-            var commandPromptOutput = CommandPromptOperationHelper.ExecuteCommand(argument, sourceFolder);
+            CommandPromptOperationHelper.ExecuteCommand(argument, sourceFolder);
             // Success is judged only by the file existing afterwards, not by the command output.
             if (File.Exists(SNKeyPath)) {
                 result = string.Format("{0}{1}", StrongKeyManagerClassStrings.KeyGeneratedLogMsg, Environment.NewLine);

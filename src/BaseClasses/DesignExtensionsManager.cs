@@ -27,11 +27,10 @@ namespace SourceBuilderTool.BaseClasses {
         /// dxversion; folders without the installer are skipped.
         /// </summary>
         public static void UninstallXafExtensions(string programFilesFolder, string rootFolder, string dxversion) {
-            string innerProgramFilesRootPath = programFilesFolder;
             var versionToFind = new string[] { "14.0", "12.0", "11.0", "10.0" };
             foreach(var version in versionToFind) {
                 string resultLog = string.Empty;
-                var vsixInstallerPath = Path.Combine(innerProgramFilesRootPath, string.Format("Microsoft Visual Studio {0}", version), @"Common7\IDE\VSIXInstaller.exe");
+                var vsixInstallerPath = Path.Combine(programFilesFolder, string.Format("Microsoft Visual Studio {0}", version), @"Common7\IDE\VSIXInstaller.exe");
                 if (File.Exists(vsixInstallerPath)) {
                     string commandString = string.Format(
                         "\"{0}\" /uninstall:DevExpress.ExpressApp.Design.DynamicPackage.{1} /q", vsixInstallerPath, dxversion);

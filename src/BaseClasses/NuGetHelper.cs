@@ -33,8 +33,7 @@ namespace SourceBuilderTool.BaseClasses
         {
             // The projects to patch are expected under a "Sources" folder inside nugetPath.
             string dxPath = Path.Combine(nugetPath, "Sources");
-            string path = nugetPath;
-            var nugetExecutablePath = DownloadNuget(path);
+            var nugetExecutablePath = DownloadNuget(nugetPath);
             if (string.IsNullOrEmpty(nugetExecutablePath))
             {
                 Logger.Instance.AddText("Error downloading nuget.exe", TextItemStatus.Error);
@@ -111,7 +110,7 @@ namespace SourceBuilderTool.BaseClasses
                         if (loadedProjects.Count > 0)
                         {
                             Logger.Instance.AddText(string.Format("The project with the following path is already loaded: {0}", projectFile), TextItemStatus.Info);
-                            Microsoft.Build.Evaluation.ProjectCollection.GlobalProjectCollection.UnloadProject(loadedProjects.ToList().First());
+                            Microsoft.Build.Evaluation.ProjectCollection.GlobalProjectCollection.UnloadProject(loadedProjects.First());
                         }
                         Microsoft.Build.Evaluation.Project project = new Microsoft.Build.Evaluation.Project(projectFile);
                         foreach (var refPath in devExpressProject.ReferencePath)
