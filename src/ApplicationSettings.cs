@@ -24,7 +24,7 @@ namespace SourceBuilderTool {
             }
         }
         public bool CommandPromptMode { get; set; }
-        public bool ApplyPathInternalVisible { get; set; }
+        public bool ApplyPatchInternalVisible { get; set; }
         public bool BuildMSBuildProjectFile {
             get; set;
         }
@@ -70,7 +70,7 @@ namespace SourceBuilderTool {
             }
             Instance.BuildProjects = true;
             Instance.RegisterToolbox = true;
-            Instance.ApplyPathInternalVisible = true;
+            Instance.ApplyPatchInternalVisible = true;
             Instance.BuildMSBuildProjectFile = false;
             Instance.CommandPromptMode = false;
             Instance.WorkerProcessCount = 4;
@@ -78,28 +78,28 @@ namespace SourceBuilderTool {
                 // command prompt mode
                 Instance.CommandPromptMode = true;
                 Instance.BuildProjects = false;
-                Instance.ApplyPathInternalVisible = false;
+                Instance.ApplyPatchInternalVisible = false;
                 foreach (string param in inputParams) {
                     switch (param) {
                         case ("/b"):
                             Instance.BuildProjects = true;
-                            Instance.ApplyPathInternalVisible = true;
+                            Instance.ApplyPatchInternalVisible = true;
                             break;
                         case ("/t"):
                             Instance.RegisterToolbox = false;
                             break;
                         case ("/p"):
-                            Instance.ApplyPathInternalVisible = true;
+                            Instance.ApplyPatchInternalVisible = true;
                             break;
                         case ("/s"):
-                            Instance.ApplyPathInternalVisible = true;
+                            Instance.ApplyPatchInternalVisible = true;
                             Instance.BuildMSBuildProjectFile = true;
                             break;
                         // /a enables admin mode and a build but returns to GUI mode.
                         case ("/a"):
                             Instance.AdminMode = true;
                             Instance.BuildProjects = true;
-                            Instance.ApplyPathInternalVisible = true;
+                            Instance.ApplyPatchInternalVisible = true;
                             Instance.CommandPromptMode = false;
 
                             break;

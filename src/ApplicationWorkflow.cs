@@ -86,7 +86,7 @@ namespace SourceBuilderTool {
                     return;
                 }
 
-                if (applicationSettings.ApplyPathInternalVisible) {
+                if (applicationSettings.ApplyPatchInternalVisible) {
                     ApplyPatch();
                 }
                 // Written before the build, because in command-prompt mode FinalizingApplication

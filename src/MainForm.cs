@@ -30,7 +30,7 @@ namespace SourceBuilderTool {
             toolPanel.Controls.Add(versionsComboBox);
             toolPanel.Controls.Add(buildButton);
             AddOption("Build projects", "BuildProjects");
-            AddOption("Apply InternalsVisibleTo patch", "ApplyPathInternalVisible");
+            AddOption("Apply InternalsVisibleTo patch", "ApplyPatchInternalVisible");
             AddOption("Register toolbox", "RegisterToolbox");
             AddOption("Create MSBuild project file", "BuildMSBuildProjectFile");
             optionsPanel.Visible = ApplicationSettings.Instance.AdminMode;

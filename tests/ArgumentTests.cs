@@ -17,7 +17,7 @@ namespace SourceBuilderTool.Tests {
             ApplicationSettings.InitializeParameters(new string[0]);
             var settings = ApplicationSettings.Instance;
             Assert.False(settings.CommandPromptMode);
-            Assert.True(settings.BuildProjects && settings.ApplyPathInternalVisible && settings.RegisterToolbox);
+            Assert.True(settings.BuildProjects && settings.ApplyPatchInternalVisible && settings.RegisterToolbox);
             Assert.False(settings.BuildMSBuildProjectFile || settings.AdminMode);
             Assert.Equal(4, settings.WorkerProcessCount);
             Assert.Same(newer, settings.DXVersionToBuild);
@@ -34,7 +34,7 @@ namespace SourceBuilderTool.Tests {
             ApplicationSettings.InitializeParameters(new[] { flag });
             var settings = ApplicationSettings.Instance;
             Assert.Equal(new[] { commandPrompt, build, patch, toolbox, projectFile, admin },
-                new[] { settings.CommandPromptMode, settings.BuildProjects, settings.ApplyPathInternalVisible, settings.RegisterToolbox, settings.BuildMSBuildProjectFile, settings.AdminMode });
+                new[] { settings.CommandPromptMode, settings.BuildProjects, settings.ApplyPatchInternalVisible, settings.RegisterToolbox, settings.BuildMSBuildProjectFile, settings.AdminMode });
         }
 
         [Fact]

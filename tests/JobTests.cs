@@ -64,7 +64,7 @@ namespace SourceBuilderTool.Tests {
             var settings = ApplicationSettings.Instance;
             settings.CommandPromptMode = false;
             settings.BuildProjects = settings.RegisterToolbox = settings.BuildMSBuildProjectFile = false;
-            settings.ApplyPathInternalVisible = ApplicationWorkflow.Instance.IsBuildPossible = true;
+            settings.ApplyPatchInternalVisible = ApplicationWorkflow.Instance.IsBuildPossible = true;
             ApplicationWorkflow.Instance.StartBuildingProcess();
 
             string version = SourceFile("DevExpress.Data/AssemblyVersion.cs"), info = SourceFile("DevExpress.Data/Properties/AssemblyInfo.cs");
@@ -81,7 +81,7 @@ namespace SourceBuilderTool.Tests {
             AddReference("DevExpress.Data", "DevExpress.Utils.v21.2");
             var settings = ApplicationSettings.Instance;
             settings.CommandPromptMode = settings.RegisterToolbox = settings.BuildMSBuildProjectFile = false;
-            settings.BuildProjects = settings.ApplyPathInternalVisible = ApplicationWorkflow.Instance.IsBuildPossible = true;
+            settings.BuildProjects = settings.ApplyPatchInternalVisible = ApplicationWorkflow.Instance.IsBuildPossible = true;
             ApplicationWorkflow.Instance.StartBuildingProcess();
 
             Assert.Contains(Logger.Instance.Text, x => x.Text.EndsWith("A Cross Reference is found in references of:DevExpress.Data.v21.2"));
